@@ -1,0 +1,130 @@
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Text;
+using System.Net;
+using System.Windows;
+using Microsoft.Phone.Net.NetworkInformation;
+
+namespace WPPlayer {
+    /// <summary>
+    /// Handled is false when a report has started sending, and true once the server's response has
+    /// arrived.
+    /// </summary>
+    public class ErrorEventArgs : EventArgs
+    {
+        public bool Handled;
+        public ErrorEventArgs()
+        { }
+    }
+
+    public class ErrorReport
+    {
+        /// <summary>
+        /// One instance serves both notifications, so a handler that keeps a reference to it sees
+        /// Handled change.
+        /// </summary>
+        private ErrorEventArgs ErrArgs = new ErrorEventArgs();
+        public EventHandler ErrorHandler;
+        private string errorLog = "";
+        private string postdata;
+        private string url = "http://reports.example/debug/debuger.php";
+        private string subject = "WP PLayer app has crashed!";
+
+        /// <summary>
+        /// The POST goes out even when no error_log exists; then message is empty and no playlist
+        /// is attached.
+        /// </summary>
+        public void Report()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                if (store.FileExists("error_log"))
+                {
+                    // Any read or delete failure is swallowed, and whatever was read before it is
+                    // still sent.
+                    try
+                    {
+                        using (var reader = new StreamReader(store.OpenFile("error_log", FileMode.Open, FileAccess.Read)))
+                        {
+                            errorLog = reader.ReadToEnd();
+                        }
+                        // The log is removed once read, so the same crash is not reported again on
+                        // the next run.
+                        store.DeleteFile("error_log");
+
+                        if (store.FileExists("localplaylist.xml"))
+                        {
+                            using (var isfs = new IsolatedStorageFileStream("localplaylist.xml",
+                                                                         FileMode.Open, store))
+                            {
+                                using (var reader = new StreamReader(isfs))
+                                {
+                                    // Base64 keeps the playlist XML in one form field. It is
+                                    // URL-encoded again when written, because Base64 output may
+                                    // contain '+', '/' and '='.
+                                    postdata = Convert.ToBase64String(Encoding.UTF8.GetBytes(reader.ReadToEnd()));
+                                }
+                            }
+                        }
+                    }
+                    catch
+                    { }
+                }
+            }
+
+            {
+                var httpWebRequest = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+                httpWebRequest.Method = "POST";
+                httpWebRequest.Headers[HttpRequestHeader.ContentEncoding] = "utf-8";
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                httpWebRequest.BeginGetRequestStream(new AsyncCallback(HttpWebRequestButton2_RequestCallback), httpWebRequest);
+
+                //Сообщить об отправке
+                ErrArgs.Handled = false;
+                // Raised right after the request is started, before any body has been written.
+                if (ErrorHandler != null)
+                {
+                    ErrorHandler(this, ErrArgs);
+                }
+            }
+        }
+
+        private void HttpWebRequestButton2_RequestCallback(IAsyncResult result)
+        {
+            var webRequest = result.AsyncState as HttpWebRequest;
+            using (var stream = webRequest.EndGetRequestStream(result))
+            {
+                using (var streamWriter = new StreamWriter(stream))
+                {
+                    streamWriter.Write("message=" + HttpUtility.UrlEncode(errorLog) + "&subject=" + subject);
+                    if (!String.IsNullOrEmpty(postdata))
+                    {
+                        streamWriter.Write("&playlist=" + HttpUtility.UrlEncode(postdata));
+                    }
+                    streamWriter.Flush();
+                } 
+            }
+            // The response is requested only after the body stream has been flushed and closed.
+            webRequest.BeginGetResponse(new AsyncCallback(HttpWebRequestButton_Callback), webRequest);
+        }
+
+        private void HttpWebRequestButton_Callback(IAsyncResult result)
+        {
+            var webRequest = result.AsyncState as HttpWebRequest;
+            // Handled = true is raised only if EndGetResponse returns, since it throws when the
+            // request fails.
+            WebResponse httpWebResponse = webRequest.EndGetResponse(result);
+            Stream response = httpWebResponse.GetResponseStream();
+            StreamReader streamReader = new StreamReader(response);
+            
+            //Сообщить об отправке
+            ErrArgs.Handled = true;
+            // Both callbacks run off the UI thread, so handlers must dispatch any UI work.
+            if (ErrorHandler != null)
+            {
+                ErrorHandler(this, ErrArgs);
+            }
+        }
+    }
+}
