@@ -4,7 +4,6 @@ using System.IO.IsolatedStorage;
 using System.Text;
 using System.Net;
 using System.Windows;
-using Microsoft.Phone.Net.NetworkInformation;
 
 namespace WPPlayer {
     /// <summary>

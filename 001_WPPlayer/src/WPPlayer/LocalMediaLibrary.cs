@@ -61,7 +61,7 @@ namespace WPPlayer
         {
             using (var context = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var names = context.GetFileNames("/shared/*.jpg");
+                var names = context.GetFileNames("shared/*.jpg");
                 foreach (string name in names)
                 {
                     context.DeleteFile("/shared/" + name);

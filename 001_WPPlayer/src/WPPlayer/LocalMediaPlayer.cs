@@ -242,23 +242,20 @@ namespace WPPlayer
                 return;
             }
 
-            // Past the album's last track this goes back to that album's first track in playlist
-            // order; at the playlist's last track nothing is set.
+            // Past the album's last track, the playlist's last track too, this goes back to that
+            // album's first track in playlist order.
             if (Repeat == ReperatVariant.Album && _currentTrack != null)
             {
                 indexCurrentTrack = _currentTrack == null ? -1 : _playlist.Tracks.IndexOf(_currentTrack);
-                if (indexCurrentTrack < _playlist.Tracks.Count - 1)
+                indexCurrentTrack++;
+                if (indexCurrentTrack == _playlist.Tracks.Count || _playlist.Tracks[indexCurrentTrack].Album != _currentTrack.Album)
                 {
-                    indexCurrentTrack++;
-                    if (_playlist.Tracks[indexCurrentTrack].Album != _currentTrack.Album)
-                    {
-                        var track = _playlist.Tracks.Where(u => u.Album == _currentTrack.Album).First();
-                        SetTrack(track);
-                    }
-                    else
-                    {
-                        SetTrack(_playlist.Tracks[indexCurrentTrack]);
-                    }
+                    var track = _playlist.Tracks.Where(u => u.Album == _currentTrack.Album).First();
+                    SetTrack(track);
+                }
+                else
+                {
+                    SetTrack(_playlist.Tracks[indexCurrentTrack]);
                 }
                 return;
             }

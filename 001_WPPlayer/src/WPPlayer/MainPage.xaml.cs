@@ -271,7 +271,7 @@ namespace WPPlayer
             var v = App.nameHelper.Version;
             var n = App.nameHelper.Name;
             this.PROGRAMMNAME.Text = Lang.ProgrammName + n ;
-            this.SOFTVERSION.Text = Lang.SoftwareVersion + v;
+            this.SOFTVERSION.Text = string.Format(Lang.SoftwareVersion, v);
 
             var storage = IsolatedStorageFile.GetUserStoreForApplication();
             // The report button is hidden whenever an error_log file is present.
@@ -312,6 +312,8 @@ namespace WPPlayer
                 
                 BackgroundAudioPlayer.Instance.Track = track;
                 BackgroundAudioPlayer.Instance.Play();
+                // Deactivated and Closing are raised on the UI thread, where the history is written.
+                this.AddToHistoryNowPlaying(this, null);
             }
             else if((this.wpPlayer != null
                     && this.wpPlayer.CurrentTrack != null

@@ -5,8 +5,6 @@ using System.Diagnostics;
 using System.Resources;
 using System.Linq;
 
-using Microsoft.Phone.Shell;
-
 using Microsoft.Phone.BackgroundAudio;
 
 
@@ -25,8 +23,8 @@ namespace WPPlayerAudioPlaybackAgent
         private static PlaylistXML _playlist;
         private static PlaylistTrack _currentTrack;
         /// <summary>
-        /// Lets OnUserAction handle one action at a time; each case in the switch sets it back to
-        /// true.
+        /// Lets OnUserAction handle one action at a time; every action, with a case in the switch
+        /// or not, sets it back to true.
         /// </summary>
         private static bool canAction = true;
         /// <summary>
@@ -130,9 +128,10 @@ namespace WPPlayerAudioPlaybackAgent
                 {
                     // Volume is set to its maximum of 1 for every track that becomes ready.
                     player.Volume = 1;
-                    // A null Tag means play from the start. Seeking is tried only when the player
-                    // allows it. Example: Tag "90000" starts playback at 1:30.
-                    if (player.CanSeek && track.Tag != null)
+                    // A null or empty Tag (a plain track's Index) means play from the start. Seeking
+                    // is tried only when the player allows it. Example: Tag "90000" starts playback
+                    // at 1:30.
+                    if (player.CanSeek && !String.IsNullOrEmpty(track.Tag))
                     {
                         player.Position = TimeSpan.FromMilliseconds(Convert.ToDouble(track.Tag));
                     }
@@ -250,6 +249,9 @@ namespace WPPlayerAudioPlaybackAgent
                         break;
                     case UserAction.Stop:
                         player.Stop();
+                        canAction = true;
+                        break;
+                    default:
                         canAction = true;
                         break;
                 }
