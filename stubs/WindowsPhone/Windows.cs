@@ -11,7 +11,10 @@ namespace System.Windows
 
         public static Application Current { get { return _current; } }
 
+        // The phone raises it for exceptions that nothing handles; nothing here does.
+#pragma warning disable CS0067
         public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
+#pragma warning restore CS0067
 
         /// <summary>
         /// Reads "/Assembly;component/path" from the application's output folder, where the
