@@ -77,8 +77,7 @@ namespace WPPlayer.Tests
         public void TrackThatEndsIsFollowedByTheNext()
         {
             HandOver("Three", 5700);
-            Phone.WaitFor(() => _player.Track.Title == _playlist.Tracks[3].Title, 2);
-            Assert.Equal(PlayState.Playing, _player.PlayerState);
+            Phone.WaitFor(() => _player.Track.Title == _playlist.Tracks[3].Title && _player.PlayerState == PlayState.Playing, 2);
             Assert.InRange(_player.Position.TotalMilliseconds, 0, 300);
         }
 

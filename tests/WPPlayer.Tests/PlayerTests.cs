@@ -111,8 +111,7 @@ namespace WPPlayer.Tests
             _player.Seek(TimeSpan.FromMilliseconds(2500));
             Assert.True(_element.Position < TimeSpan.FromMilliseconds(4000));
 
-            Phone.WaitFor(() => _player.CurrentTrack.Title == "Three", 2);
-            Assert.Equal(MediaElementState.Playing, _element.CurrentState);
+            Phone.WaitFor(() => _player.CurrentTrack.Title == "Three" && _element.CurrentState == MediaElementState.Playing, 2);
             Assert.InRange(_element.Position.TotalMilliseconds, 4000, 4300);
         }
 
@@ -123,8 +122,7 @@ namespace WPPlayer.Tests
             _player.SetTrack(_playlist.Tracks[index]);
             Assert.InRange(_player.Duration.TotalMilliseconds, 1400, 1600);
 
-            Phone.WaitFor(() => _player.CurrentTrack == _playlist.Tracks[index + 1], 3);
-            Assert.Equal(MediaElementState.Playing, _element.CurrentState);
+            Phone.WaitFor(() => _player.CurrentTrack == _playlist.Tracks[index + 1] && _element.CurrentState == MediaElementState.Playing, 3);
         }
 
         [Fact]
