@@ -2,7 +2,6 @@
 // phone that connects.
 using System;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using PhoneAppClient;
@@ -21,29 +20,14 @@ namespace Stubs
         /// <summary>Listens until the listener is stopped; the phones' connections are kept open.</summary>
         public static TcpListener Start(TextWriter output)
         {
-            var listener = new TcpListener(IPAddress.Loopback, PCClient.Port);
-            listener.Start();
-            Task.Run(async () =>
+            return LoopbackListener.Start(PCClient.Port, phone =>
             {
-                while (true)
+                lock (output)
                 {
-                    TcpClient phone;
-                    try
-                    {
-                        phone = await listener.AcceptTcpClientAsync();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    lock (output)
-                    {
-                        output.WriteLine("phone connected from " + phone.Client.RemoteEndPoint);
-                        output.Flush();
-                    }
+                    output.WriteLine("phone connected from " + phone.Client.RemoteEndPoint);
+                    output.Flush();
                 }
             });
-            return listener;
         }
     }
 }

@@ -24,25 +24,7 @@ namespace Stubs
         /// <summary>Listens on 127.0.0.1 at the port (0 takes a free one) until the listener is stopped.</summary>
         public static TcpListener Start(int port, TextWriter output)
         {
-            var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
-            Task.Run(async () =>
-            {
-                while (true)
-                {
-                    TcpClient client;
-                    try
-                    {
-                        client = await listener.AcceptTcpClientAsync();
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    _ = Task.Run(() => Answer(client, output));
-                }
-            });
-            return listener;
+            return LoopbackListener.Start(port, client => Answer(client, output));
         }
 
         private static void Answer(TcpClient client, TextWriter output)
