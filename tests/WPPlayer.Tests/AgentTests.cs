@@ -14,7 +14,12 @@ namespace WPPlayer.Tests
 
         public AgentTests()
         {
-            // Each test is a new agent process on the phone: no playlist or track carried over.
+            NewAgentProcess();
+        }
+
+        /// <summary>Each test is a new agent process on the phone: no playlist or track carried over.</summary>
+        private void NewAgentProcess()
+        {
             foreach (string field in new[] { "_playlist", "_currentTrack" })
                 typeof(AudioPlayer).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             typeof(AudioPlayer).GetField("canAction", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
@@ -79,6 +84,29 @@ namespace WPPlayer.Tests
             HandOver("Three", 5700);
             Phone.WaitFor(() => _player.Track.Title == _playlist.Tracks[3].Title && _player.PlayerState == PlayState.Playing, 2);
             Assert.InRange(_player.Position.TotalMilliseconds, 0, 300);
+        }
+
+        [Fact]
+        public void TrackThatEndsInAFreshAgentProcessIsFollowedByTheNext()
+        {
+            HandOver("Three", 5500);
+            NewAgentProcess();
+            Phone.WaitFor(() => _player.Track.Title == _playlist.Tracks[3].Title && _player.PlayerState == PlayState.Playing, 2);
+        }
+
+        [Fact]
+        public void TrackMissingFromThePlaylistStillTakesLaterActions()
+        {
+            AudioTrack track = _playlist.Track("One").ToAudioTrack();
+            track.BeginEdit();
+            track.Title = "Renamed";
+            track.EndEdit();
+            _player.Track = track;
+            _player.Play();
+            _player.Pause();
+            Assert.Equal(PlayState.Paused, _player.PlayerState);
+            _player.SkipNext();
+            Assert.Equal(_playlist.Tracks[0].Title, _player.Track.Title);
         }
 
         [Fact]

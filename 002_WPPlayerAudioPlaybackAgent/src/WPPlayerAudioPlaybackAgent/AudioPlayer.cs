@@ -18,13 +18,13 @@ namespace WPPlayerAudioPlaybackAgent
     {
         /// <summary>
         /// Static, so every agent instance in the process shares it. Loaded from isolated storage
-        /// on the first user action.
+        /// on the first user action or track end.
         /// </summary>
         private static PlaylistXML _playlist;
         private static PlaylistTrack _currentTrack;
         /// <summary>
         /// Lets OnUserAction handle one action at a time; every action, with a case in the switch
-        /// or not, sets it back to true.
+        /// or not, and one that throws, sets it back to true.
         /// </summary>
         private static bool canAction = true;
         /// <summary>
@@ -140,6 +140,16 @@ namespace WPPlayerAudioPlaybackAgent
                 }
                 else if (playState == PlayState.TrackEnded)
                 {
+                    // A fresh agent process has had no user action yet: the playlist and the
+                    // ended track are looked up here as OnUserAction does.
+                    if (_playlist == null)
+                    {
+                        _playlist = PlaylistXML.Load("localplaylist.xml");
+                    }
+                    if (_currentTrack == null)
+                    {
+                        _currentTrack = _playlist.Tracks.Where(u => u.Album == (track.Album ?? "") && u.Title == (track.Title ?? "") && u.Artist == (track.Artist ?? "") && u.Source == Uri.UnescapeDataString(track.Source.OriginalString)).FirstOrDefault();
+                    }
                     // With shuffle off, the last track ending yields null, and no new track is
                     // set.
                     newtrack = GetNextTrack();
@@ -181,12 +191,14 @@ namespace WPPlayerAudioPlaybackAgent
                 {
                     // Matches the system's current track to a playlist entry. Null fields compare
                     // as empty strings, and Source is compared after unescaping the URI's original
-                    // string. First throws when nothing matches.
-                    _currentTrack = _playlist.Tracks.Where(u => u.Album == (track.Album ?? "") && u.Title == (track.Title ?? "") && u.Artist == (track.Artist ?? "") && u.Source == Uri.UnescapeDataString(track.Source.OriginalString)).First();
+                    // string. With no match it stays null, and skipping starts from the playlist's
+                    // ends.
+                    _currentTrack = _playlist.Tracks.Where(u => u.Album == (track.Album ?? "") && u.Title == (track.Title ?? "") && u.Artist == (track.Artist ?? "") && u.Source == Uri.UnescapeDataString(track.Source.OriginalString)).FirstOrDefault();
                 }
-                // Drops the request while another action is being handled.
+                // Drops the request while another action is being handled; the request is still
+                // completed.
                 if (!canAction)
-                { return; }
+                { NotifyComplete(); return; }
                 canAction = false;
                 switch (action)
                 {
@@ -255,7 +267,7 @@ namespace WPPlayerAudioPlaybackAgent
                         canAction = true;
                         break;
                 }
-            }catch{ }
+            }catch{ canAction = true; }
             NotifyComplete();
         }
 
