@@ -1,5 +1,6 @@
 // Stand-in for the phone SDK's MediaElement, a device: it opens a stream for its length and plays
-// it on the clock (MediaClock), raising MediaOpened, MediaEnded and CurrentStateChanged.
+// it on the clock (MediaClock), raising MediaOpened, MediaEnded and CurrentStateChanged. It reads
+// the stream for as long as it plays it: a stream closed under it fails the media, which closes.
 using System.IO;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -22,6 +23,7 @@ namespace System.Windows.Controls
         private readonly MediaClock _clock;
         private MediaElementState _state = MediaElementState.Closed;
         private Uri _source;
+        private Stream _stream;
 
         public MediaElement()
         {
@@ -76,6 +78,7 @@ namespace System.Windows.Controls
         {
             lock (Dispatcher.UIThread)
             {
+                _stream = stream;
                 _clock.Load(MediaClock.LengthOf(stream, ".mp3"));
                 SetState(MediaElementState.Stopped);
                 MediaOpened?.Invoke(this, new RoutedEventArgs());
@@ -88,6 +91,12 @@ namespace System.Windows.Controls
             {
                 if (_state == MediaElementState.Closed)
                     return;
+                if (!_stream.CanRead)
+                {
+                    _clock.Load(TimeSpan.Zero);
+                    SetState(MediaElementState.Closed);
+                    return;
+                }
                 _clock.Run();
                 SetState(MediaElementState.Playing);
             }

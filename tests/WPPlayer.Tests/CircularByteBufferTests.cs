@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using CircBuffer;
@@ -37,6 +38,38 @@ namespace WPPlayer.Tests
             var rest = new byte[4];
             buffer.Read(rest);
             Assert.Equal(new byte[] { 3, 4, 5, 6 }, rest);
+        }
+
+        [Fact]
+        public void GrowingKeepsUnreadBytesThatWrapTheEnd()
+        {
+            var buffer = new CircularByteBuffer(4);
+            buffer.Write(new byte[3]);
+            buffer.Read(new byte[3]);
+            buffer.Write(new byte[] { 1, 2, 3 });
+
+            buffer.SetCapacity(8);
+            buffer.Write(new byte[] { 4 });
+            var read = new byte[4];
+            Assert.Equal(4, buffer.Read(read));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, read);
+        }
+
+        [Fact]
+        public void WriteLongerThanTheBufferGoesThroughAsItIsRead()
+        {
+            var buffer = new CircularByteBuffer(4);
+            var data = new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10 };
+            Task write = Task.Run(() => buffer.Write(data));
+            var read = new List<byte>();
+            Phone.WaitFor(() =>
+            {
+                for (int b = buffer.Read(); b >= 0; b = buffer.Read())
+                    read.Add((byte)b);
+                return read.Count == data.Length;
+            }, 2);
+            Assert.True(write.Wait(2000));
+            Assert.Equal(data, read);
         }
 
         [Fact]

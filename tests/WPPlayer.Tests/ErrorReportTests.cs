@@ -72,5 +72,12 @@ namespace WPPlayer.Tests
 
             Assert.Contains("subject: WP PLayer app has crashed!\nmessage: \nplaylist: (none)\n", _received.ToString().Replace("\r\n", "\n"));
         }
+
+        [Fact]
+        public void ReportThatReachesNoServerStillEndsTheSending()
+        {
+            _server.Stop();
+            Assert.Equal(new[] { false, true }, Report());
+        }
     }
 }

@@ -58,6 +58,15 @@ namespace WPPlayer.Tests
         }
 
         [Fact]
+        public void PlayWithAnEmptyPlaylistLeavesTheElementClosed()
+        {
+            var playlist = new PlaylistXML();
+            var element = new MediaElement();
+            new LocalMediaPlayer(ref element, ref playlist).Play();
+            Assert.Equal(MediaElementState.Closed, element.CurrentState);
+        }
+
+        [Fact]
         public void RepeatOffWalksThePlaylistAndStaysAtItsEnds()
         {
             _player.SetTrack(_playlist.Tracks[0]);

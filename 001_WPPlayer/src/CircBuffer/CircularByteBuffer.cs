@@ -94,7 +94,8 @@ namespace CircBuffer
         }
 
         /// <summary>
-        /// Wakes writers blocked in Write(byte[], int, int), which then return without writing.
+        /// Wakes writers blocked in Write(byte[], int, int), which then return without writing the
+        /// rest.
         /// Only that overload checks the flag. Reset clears it.
         /// </summary>
         public void ForceUnlock() {
@@ -165,18 +166,21 @@ namespace CircBuffer
                 _readPos = 0;
                 _writePos = 0;
                 _forceUnlock = false;
+                Monitor.PulseAll(_sync);
             }
         }
 
         /// <summary>
-        /// Only grows; a capacity at or below the current size is ignored. The old bytes are copied
-        /// to the same indexes.
+        /// Only grows; a capacity at or below the current size is ignored. The bytes still held are
+        /// copied to the indexes that their positions take in the new length.
         /// </summary>
         public void SetCapacity(int capacity) {
             lock (_sync) {
                 if (capacity > _buffer.Length) {
                     byte[] buff = new byte[capacity];
-                    Buffer.BlockCopy(_buffer, 0, buff, 0, _buffer.Length);
+                    for (long pos = Math.Max(0, _writePos - _buffer.Length); pos < _writePos; pos++) {
+                        buff[pos % capacity] = _buffer[pos % _buffer.Length];
+                    }
                     _buffer = buff;
                     Length = capacity;
                 }
@@ -199,30 +203,35 @@ namespace CircBuffer
         }
 
         /// <summary>
-        /// Blocks until the whole block fits, then copies it in at most two parts split at the
-        /// array end.
+        /// A block longer than the buffer goes in parts of at most Length. Blocks until the whole
+        /// part fits, then copies it in at most two pieces split at the array end.
         /// </summary>
         public void Write(byte[] buffer, int offset, int length) {
             lock (_sync) {
-                while (Vacant < length) {
-                    Monitor.Wait(_sync);
-                    
-                    if (_forceUnlock) {
-                        _forceUnlock = false;
-                        return;
+                while (length > 0) {
+                    int part = Math.Min(length, Length);
+                    while (Vacant < part) {
+                        Monitor.Wait(_sync);
+                        
+                        if (_forceUnlock) {
+                            _forceUnlock = false;
+                            return;
+                        }
                     }
-                }
-                int writeIndex = (int)(_writePos % Length);
-                int writeToEnd = Math.Min(Length - writeIndex, length);
+                    int writeIndex = (int)(_writePos % Length);
+                    int writeToEnd = Math.Min(Length - writeIndex, part);
 
-                Array.Copy(buffer, offset, _buffer, writeIndex, writeToEnd);
-                
-                _writePos += writeToEnd;
-                
-                if (writeToEnd < length) {
-                    int remainder = length - writeToEnd;
-                    Array.Copy(buffer, offset + writeToEnd, _buffer, 0, remainder);
-                    _writePos += remainder;
+                    Array.Copy(buffer, offset, _buffer, writeIndex, writeToEnd);
+                    
+                    _writePos += writeToEnd;
+                    
+                    if (writeToEnd < part) {
+                        int remainder = part - writeToEnd;
+                        Array.Copy(buffer, offset + writeToEnd, _buffer, 0, remainder);
+                        _writePos += remainder;
+                    }
+                    offset += part;
+                    length -= part;
                 }
             }
         }

@@ -8,7 +8,7 @@ using System.Windows;
 namespace WPPlayer {
     /// <summary>
     /// Handled is false when a report has started sending, and true once the server's response has
-    /// arrived.
+    /// arrived or the sending has failed.
     /// </summary>
     public class ErrorEventArgs : EventArgs
     {
@@ -75,8 +75,7 @@ namespace WPPlayer {
             {
                 var httpWebRequest = WebRequest.Create(new Uri(url)) as HttpWebRequest;
                 httpWebRequest.Method = "POST";
-                httpWebRequest.Headers[HttpRequestHeader.ContentEncoding] = "utf-8";
-                httpWebRequest.ContentType = "application/x-www-form-urlencoded";
+                httpWebRequest.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
                 httpWebRequest.BeginGetRequestStream(new AsyncCallback(HttpWebRequestButton2_RequestCallback), httpWebRequest);
 
                 //Сообщить об отправке
@@ -92,7 +91,22 @@ namespace WPPlayer {
         private void HttpWebRequestButton2_RequestCallback(IAsyncResult result)
         {
             var webRequest = result.AsyncState as HttpWebRequest;
-            using (var stream = webRequest.EndGetRequestStream(result))
+            Stream stream;
+            try
+            {
+                stream = webRequest.EndGetRequestStream(result);
+            }
+            catch (WebException)
+            {
+                // No network: the sending ends here.
+                ErrArgs.Handled = true;
+                if (ErrorHandler != null)
+                {
+                    ErrorHandler(this, ErrArgs);
+                }
+                return;
+            }
+            using (stream)
             {
                 using (var streamWriter = new StreamWriter(stream))
                 {
@@ -111,11 +125,17 @@ namespace WPPlayer {
         private void HttpWebRequestButton_Callback(IAsyncResult result)
         {
             var webRequest = result.AsyncState as HttpWebRequest;
-            // Handled = true is raised only if EndGetResponse returns, since it throws when the
-            // request fails.
-            WebResponse httpWebResponse = webRequest.EndGetResponse(result);
-            Stream response = httpWebResponse.GetResponseStream();
-            StreamReader streamReader = new StreamReader(response);
+            // EndGetResponse throws when the request fails or the server answers with an error
+            // status; Handled = true is raised either way, so the sending ends.
+            try
+            {
+                using (WebResponse httpWebResponse = webRequest.EndGetResponse(result))
+                using (Stream response = httpWebResponse.GetResponseStream())
+                using (StreamReader streamReader = new StreamReader(response))
+                { }
+            }
+            catch (WebException)
+            { }
             
             //Сообщить об отправке
             ErrArgs.Handled = true;

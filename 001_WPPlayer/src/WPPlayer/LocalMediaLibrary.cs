@@ -188,7 +188,7 @@ namespace WPPlayer
                     var catalogCue = Path.GetDirectoryName(item);
                     var cs = new CueSheet(item);
                     var audioFile = catalogCue + "/" + cs.OriginalFile;
-                    if (IsolatedStorageFile.GetUserStoreForApplication().FileExists(audioFile))
+                    if (FileExists(audioFile))
                     {
                         // Looked up again so pictures written by the first pass count as the
                         // cover.
@@ -352,6 +352,14 @@ namespace WPPlayer
             return trackDuration;
         }
 
+        private static bool FileExists(String path)
+        {
+            using (var context = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                return context.FileExists(path);
+            }
+        }
+
         /// <summary>
         /// Returns the first .jpg, .png or .jpeg in the folder listing, or null if there is none.
         /// The extension match is case-sensitive, so ".JPG" is not found.
@@ -407,8 +415,10 @@ namespace WPPlayer
             {
                 if (context.FileExists(item.AlbumArt))
                 {
-                    var stream = context.OpenFile(item.AlbumArt, FileMode.Open, FileAccess.Read);
-                    bitmap.SetSource(stream);
+                    using (var stream = context.OpenFile(item.AlbumArt, FileMode.Open, FileAccess.Read))
+                    {
+                        bitmap.SetSource(stream);
+                    }
                     return bitmap;
 
                 }
@@ -451,7 +461,7 @@ namespace WPPlayer
                 // Names range from 0 to 999 and are retried until one is free.
                 index = rnd.Next(1000);
                 resultFileName = "/shared/" + index + ".jpg";
-            } while (IsolatedStorageFile.GetUserStoreForApplication().FileExists(resultFileName));
+            } while (FileExists(resultFileName));
             
             using (var context = IsolatedStorageFile.GetUserStoreForApplication())
             {

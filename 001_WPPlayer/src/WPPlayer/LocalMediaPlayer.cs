@@ -21,6 +21,7 @@ namespace WPPlayer
         private PlaylistTrack _currentTrack;
         private DispatcherTimer _trackInfoUpdateTimer;
         private TimeSpan _offset;
+        private IsolatedStorageFileStream _fileStream;
 
         public EventHandler TrackChange;
 
@@ -170,9 +171,14 @@ namespace WPPlayer
                     {
                         return;
                     }
-                    using (IsolatedStorageFileStream fileStream = storage.OpenFile(item.Source, FileMode.Open, FileAccess.Read))
+                    // The element reads the stream for as long as it plays it, so the stream is
+                    // closed only once the next one has replaced it.
+                    IsolatedStorageFileStream previousStream = _fileStream;
+                    _fileStream = storage.OpenFile(item.Source, FileMode.Open, FileAccess.Read);
+                    _mediaElement.SetSource(_fileStream);
+                    if (previousStream != null)
                     {
-                        _mediaElement.SetSource(fileStream);
+                        previousStream.Dispose();
                     }
                 }
             }
@@ -305,9 +311,13 @@ namespace WPPlayer
                 SetTrack(_playlist.Tracks[0]);
                 return;
             }
+            // An empty playlist leaves no track to open.
             if (_mediaElement.CurrentState == MediaElementState.Closed)
             {
-                SetTrack(_currentTrack);
+                if (_currentTrack != null)
+                {
+                    SetTrack(_currentTrack);
+                }
                 return;
             }
             _mediaElement.Play();

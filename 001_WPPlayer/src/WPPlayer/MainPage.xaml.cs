@@ -114,6 +114,13 @@ namespace WPPlayer
 
             this.Loaded += (o, ar) =>
             {
+                // Loaded comes again each time the page is shown; the handlers and the library are
+                // set up the first time only.
+                if(this.mediaLib != null)
+                {
+                    return;
+                }
+
                 // After reporting or showing the error, LibraryInit is set so the PC connection
                 // loop still starts, and the load screen is hidden even if loading failed.
                 App.UnhndlError += (e, n) =>
@@ -346,13 +353,13 @@ namespace WPPlayer
         }
 
         /// <summary>
-        /// Does nothing but clear Initialize until the library exists, so the Ready handler can
-        /// call it again. A history launch takes precedence over a track left by the background
-        /// player. The progress timer is started either way.
+        /// Does nothing but clear Initialize until the library is ready and the player exists, so
+        /// the Ready handler can call it again. A history launch takes precedence over a track
+        /// left by the background player. The progress timer is started either way.
         /// </summary>
         private void ps_Launching()
         {
-            if(this.mediaLib == null)
+            if(this.mediaLib == null || this.wpPlayer == null)
             {
                 this.Initialize = false;
                 return;
@@ -362,6 +369,8 @@ namespace WPPlayer
 
             if(App.fromHistoryFlag)
             {
+                // The history track is started once; a later activation keeps what is playing.
+                App.fromHistoryFlag = false;
                 if(IsolatedStorageFile.GetUserStoreForApplication().FileExists(App.historySource))
                 {
                     try
@@ -532,8 +541,9 @@ namespace WPPlayer
         protected override void OnNavigatedTo(NavigationEventArgs e)
         {
             // Only the first query key is read. It is taken as the source, and its value as the
-            // title.
-            if(this.NavigationContext.QueryString.Keys.Count > 0)
+            // title. Only a new navigation is a launch from history; coming back to the page keeps
+            // the same query.
+            if(e.NavigationMode == NavigationMode.New && this.NavigationContext.QueryString.Keys.Count > 0)
             {
                 App.historySource = this.NavigationContext.QueryString.Keys.ElementAt(0);
                 App.historyTitle = this.NavigationContext.QueryString[App.historySource];
@@ -755,8 +765,9 @@ namespace WPPlayer
             this.Storyboard1.Duration = TimeSpan.FromMilliseconds(800);
             this.Storyboard1.Begin();
 
-            // Leaving the box empty turns search off through the same path as the button.
-            if(this.searchText.Text == "")
+            // Leaving the box empty turns search off through the same path as the button, unless
+            // focus went to the button, whose click turns it off.
+            if(this.searchText.Text == "" && FocusManager.GetFocusedElement() != this.searchBtn)
             {
                 this.Button_Search(null, null);
             }

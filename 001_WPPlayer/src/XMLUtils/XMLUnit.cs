@@ -12,7 +12,7 @@ namespace XMLUtils
         public static string StripIllegalXMLChars(string tmpContents) {
        
  
-            String regex_replacement = "#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|7F|8[0-46-9A-F]9[0-9A-F])";
+            String regex_replacement = "#x((10?|[2-F])FFF[EF]|FDD[0-9A-F]|7F|8[0-46-9A-F]|9[0-9A-F])";
         
             Regex reg = new Regex(regex_replacement, RegexOptions.IgnoreCase);
  
