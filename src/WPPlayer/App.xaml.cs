@@ -33,7 +33,7 @@ namespace WPPlayer
         /// <summary>
         /// Called after an unhandled exception has been logged, with null event args.
         /// </summary>
-        public static EventHandler UnhndlError = null;
+        public static EventHandler UnhandledError = null;
 
         public static bool Playing = false;
         public static bool fromHistoryFlag = false;
@@ -146,7 +146,7 @@ namespace WPPlayer
         /// <summary>
         /// Handled = true keeps the app running. Each entry is appended to "error_log" in isolated
         /// storage. Any failure while logging is swallowed so the handler cannot throw again; the
-        /// UnhndlError callback still runs afterwards.
+        /// UnhandledError callback still runs afterwards.
         /// </summary>
         private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
         {
@@ -165,8 +165,8 @@ namespace WPPlayer
             catch
             {
             }
-            if (UnhndlError != null)
-                UnhndlError(this, null);
+            if (UnhandledError != null)
+                UnhandledError(this, null);
         }
 
         #region Phone application initialization

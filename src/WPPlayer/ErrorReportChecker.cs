@@ -72,23 +72,21 @@ namespace WPPlayer {
                 }
             }
 
-            {
-                var httpWebRequest = WebRequest.Create(new Uri(url)) as HttpWebRequest;
-                httpWebRequest.Method = "POST";
-                httpWebRequest.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
-                httpWebRequest.BeginGetRequestStream(new AsyncCallback(HttpWebRequestButton2_RequestCallback), httpWebRequest);
+            var httpWebRequest = WebRequest.Create(new Uri(url)) as HttpWebRequest;
+            httpWebRequest.Method = "POST";
+            httpWebRequest.ContentType = "application/x-www-form-urlencoded; charset=utf-8";
+            httpWebRequest.BeginGetRequestStream(new AsyncCallback(RequestStreamCallback), httpWebRequest);
 
-                //Сообщить об отправке
-                ErrArgs.Handled = false;
-                // Raised right after the request is started, before any body has been written.
-                if (ErrorHandler != null)
-                {
-                    ErrorHandler(this, ErrArgs);
-                }
+            //Сообщить об отправке
+            ErrArgs.Handled = false;
+            // Raised right after the request is started, before any body has been written.
+            if (ErrorHandler != null)
+            {
+                ErrorHandler(this, ErrArgs);
             }
         }
 
-        private void HttpWebRequestButton2_RequestCallback(IAsyncResult result)
+        private void RequestStreamCallback(IAsyncResult result)
         {
             var webRequest = result.AsyncState as HttpWebRequest;
             Stream stream;
@@ -119,10 +117,10 @@ namespace WPPlayer {
                 } 
             }
             // The response is requested only after the body stream has been flushed and closed.
-            webRequest.BeginGetResponse(new AsyncCallback(HttpWebRequestButton_Callback), webRequest);
+            webRequest.BeginGetResponse(new AsyncCallback(ResponseCallback), webRequest);
         }
 
-        private void HttpWebRequestButton_Callback(IAsyncResult result)
+        private void ResponseCallback(IAsyncResult result)
         {
             var webRequest = result.AsyncState as HttpWebRequest;
             // EndGetResponse throws when the request fails or the server answers with an error

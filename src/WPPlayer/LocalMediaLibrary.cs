@@ -75,23 +75,23 @@ namespace WPPlayer
         /// </summary>
         public void Init(bool forceUpdate = false)
         {
-            OnLodingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Loading));
+            OnLoadingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Loading));
             var checkSum = GetCheckSum();
             if (_checkSum != checkSum || forceUpdate)
             {
-                OnLodingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Update));
+                OnLoadingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Update));
                 new Thread(() => UpdateLibrary()).Start();
                 return;
             }
             Playlist = LoadPlaylist();
-            OnLodingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Ready));
+            OnLoadingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Ready));
         }
 
 
         /// <summary>
         /// Runs on whichever thread calls it, including the rebuild thread.
         /// </summary>
-        protected virtual void OnLodingProgress(LoadingLibraryEventArgs e)
+        protected virtual void OnLoadingProgress(LoadingLibraryEventArgs e)
         {
             if (Loading != null)
                 Loading(this, e);
@@ -107,7 +107,7 @@ namespace WPPlayer
             playlist.Save(_playlistFileName);
             Playlist = playlist;
             _checkSum = GetCheckSum();
-            OnLodingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Ready));
+            OnLoadingProgress(new LoadingLibraryEventArgs(LoadingLibraryStates.Ready));
         }
 
         private PlaylistXML LoadPlaylist()
@@ -123,10 +123,10 @@ namespace WPPlayer
         private PlaylistXML CreatePlaylist()
         {
             var files = GetFileList();
-            var lastAlbumCoverAdd = new List<string>();
+            var cueAudioFiles = new List<string>();
             var playlist = new PlaylistXML();
             String lastCatalog = null;
-            String lastCatalogFile = null;
+            String lastCatalogCover = null;
 
             List<MP3FileInfo> MP3FilesInfo = new List<MP3FileInfo>();
 
@@ -196,7 +196,7 @@ namespace WPPlayer
 
                         // Добавил список уже добавленных файлов, чтобы плейлист не дублировался, 
                         // ибо тегирование невозможно (readonly)
-                        lastAlbumCoverAdd.Add(audioFile);
+                        cueAudioFiles.Add(audioFile);
                         // The file length is used only as the end of the last track.
                         var trackDuration = GetTrackDuration(audioFile);
                         for (int i = 0; i < cs.Tracks.Count(); i++)
@@ -227,8 +227,8 @@ namespace WPPlayer
                             playlist.Tracks.Add(new PlaylistTrack
                             {
                                 Source = audioFile,
-                                Title = encodering(track.Title) ?? "",
-                                Artist = encodering(track.Performer) ?? "",
+                                Title = DecodeText(track.Title) ?? "",
+                                Artist = DecodeText(track.Performer) ?? "",
                                 Album = catalogCue,
                                 AlbumArt = albumCover,
                                 Index = indexValue.TotalMilliseconds.ToString(),
@@ -245,19 +245,19 @@ namespace WPPlayer
             foreach (var item in MP3FilesInfo)
             {
                 if (_supportMedia.Contains(Path.GetExtension(item.File))
-                    && !lastAlbumCoverAdd.Contains(item.File))
+                    && !cueAudioFiles.Contains(item.File))
                 {
                     catalog = Path.GetDirectoryName(item.File);
                     if (lastCatalog != catalog)
                     {
                         lastCatalog = catalog;
-                        lastCatalogFile = GetAlbumCover(catalog);
+                        lastCatalogCover = GetAlbumCover(catalog);
                     }
 
                     String fileExtension = Path.GetExtension(item.File);
                     // Fallback title from the file name, for example "My_Song.mp3" becomes "My
                     // Song".
-                    String fileTitle = Path.GetFileName(item.File).Replace("_", " ").Replace(fileExtension, ""); ;
+                    String fileTitle = Path.GetFileName(item.File).Replace("_", " ").Replace(fileExtension, "");
                     // The tag is used only when both title and artists are non-empty; otherwise
                     // the file name becomes the title.
                     if (item.Tag != null 
@@ -267,10 +267,10 @@ namespace WPPlayer
                         playlist.Tracks.Add(new PlaylistTrack
                         {
                             Source = item.File,
-                            Title = encodering(item.Tag.Title) ?? "0",
-                            Artist = encodering(item.Tag.Artists) ?? "0",
+                            Title = DecodeText(item.Tag.Title) ?? "0",
+                            Artist = DecodeText(item.Tag.Artists) ?? "0",
                             Album = catalog,
-                            AlbumArt = lastCatalogFile,
+                            AlbumArt = lastCatalogCover,
                             Index = "",
                             FromCue = false
                         });
@@ -280,10 +280,10 @@ namespace WPPlayer
                         playlist.Tracks.Add(new PlaylistTrack
                         {
                             Source = item.File,
-                            Title = encodering(fileTitle),
+                            Title = DecodeText(fileTitle),
                             Artist = "",
                             Album = catalog,
-                            AlbumArt = lastCatalogFile,
+                            AlbumArt = lastCatalogCover,
                             Index = "",
                             FromCue = false
                         });
@@ -298,10 +298,10 @@ namespace WPPlayer
         /// inputs 0xC0..0x101. For example, 0xC0 becomes 0x410. All other characters pass through
         /// unchanged.
         /// </summary>
-        public static string toUtf8(string unknown)
+        public static string ToCyrillic(string text)
         {
             return new string(
-                unknown.ToCharArray().Select(
+                text.ToCharArray().Select(
                     x =>
                         (char)(x + 0x350 >= 0x410 && (x + 0x350 <= 0x451) ? x + 0x350 :
                         x))
@@ -312,11 +312,9 @@ namespace WPPlayer
         /// Trims NUL padding from tag strings, remaps characters, then drops characters not allowed
         /// in XML, because the playlist is saved as XML.
         /// </summary>
-        private string encodering (string inp)
+        private string DecodeText(string text)
         {
-            string temp = inp;
-            temp = toUtf8(temp.Trim('\0'));
-            return XMLUnit.StripIllegalXMLChars(temp);
+            return XMLUnit.StripIllegalXMLChars(ToCyrillic(text.Trim('\0')));
         }
 
         private static MP3FileInfo GetMP3FileInfo(String path, Id3TagFamily familyTag = default(Id3TagFamily))
@@ -399,9 +397,9 @@ namespace WPPlayer
             byte[] bb = UTF8Encoding.UTF8.GetBytes(sb.ToString());
             SHA256Managed managed = new SHA256Managed();
             managed.ComputeHash(bb);
-            string sqlCheckSum = Convert.ToBase64String(managed.Hash);
+            string checkSum = Convert.ToBase64String(managed.Hash);
             managed.Clear();
-            return sqlCheckSum;
+            return checkSum;
         }
 
         /// <summary>

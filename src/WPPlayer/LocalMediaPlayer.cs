@@ -19,7 +19,7 @@ namespace WPPlayer
         private MediaElement _mediaElement;
         private PlaylistXML _playlist;
         private PlaylistTrack _currentTrack;
-        private DispatcherTimer _trackInfoUpdateTimer;
+        private DispatcherTimer _cueEndTimer;
         private TimeSpan _offset;
         private IsolatedStorageFileStream _fileStream;
 
@@ -141,10 +141,10 @@ namespace WPPlayer
             _mediaElement.Volume = 1.0;
             _mediaElement.AutoPlay = false;
             _mediaElement.MediaOpened += _mediaElement_MediaOpened;
-            _trackInfoUpdateTimer = new DispatcherTimer();
-            _trackInfoUpdateTimer.Interval = TimeSpan.FromMilliseconds(100);
-            _trackInfoUpdateTimer.Tick += CheckEndCueTrack;
-            _trackInfoUpdateTimer.Start();
+            _cueEndTimer = new DispatcherTimer();
+            _cueEndTimer.Interval = TimeSpan.FromMilliseconds(100);
+            _cueEndTimer.Tick += CheckEndCueTrack;
+            _cueEndTimer.Start();
         }
 
         /// <summary>
@@ -209,21 +209,21 @@ namespace WPPlayer
         {
             if (_currentTrack.FromCue)
             {
-                double diff = 0;
+                double targetPosition = 0;
 
                 switch (seekOrigin)
                 {
                     case SeekOrigin.Current:
-                        diff = Convert.ToDouble(_currentTrack.Index) + position.TotalMilliseconds;
+                        targetPosition = Convert.ToDouble(_currentTrack.Index) + position.TotalMilliseconds;
                         break;
                     case SeekOrigin.Begin:
-                        diff = Convert.ToDouble(_currentTrack.Index) + (position.TotalMilliseconds - Convert.ToDouble(_currentTrack.Index));
+                        targetPosition = Convert.ToDouble(_currentTrack.Index) + (position.TotalMilliseconds - Convert.ToDouble(_currentTrack.Index));
                         break;
                 }
 
-                if (_mediaElement.CanSeek && diff >= Convert.ToDouble(_currentTrack.Index) && Convert.ToDouble(_currentTrack.EndIndex) >= diff)
+                if (_mediaElement.CanSeek && targetPosition >= Convert.ToDouble(_currentTrack.Index) && Convert.ToDouble(_currentTrack.EndIndex) >= targetPosition)
                 {
-                    _mediaElement.Position = TimeSpan.FromMilliseconds(diff);
+                    _mediaElement.Position = TimeSpan.FromMilliseconds(targetPosition);
                 }
             }
             else

@@ -1,7 +1,6 @@
 namespace WPPlayer
 {
     using System;
-    using System.Collections.Generic;
     using System.ComponentModel;
     using System.Diagnostics;
     using System.IO;
@@ -123,7 +122,7 @@ namespace WPPlayer
 
                 // After reporting or showing the error, LibraryInit is set so the PC connection
                 // loop still starts, and the load screen is hidden even if loading failed.
-                App.UnhndlError += (e, n) =>
+                App.UnhandledError += (e, n) =>
                 {
                     if(NetworkInterface.GetIsNetworkAvailable())
                     {
@@ -218,7 +217,7 @@ namespace WPPlayer
                                                 }
                                             }
 
-                                            var groups = from PlaylistTrack u in this._playlist.Tracks
+                                            var groups = from u in this._playlist.Tracks
                                                          group u by u.Album
                                                          into p
                                                          select new PublicGrouping<string, PlaylistTrack>(p);
@@ -735,10 +734,9 @@ namespace WPPlayer
         {
             if(this.searchSet)
             {
-                List<PlaylistTrack> tracks = this._playlist.Tracks;
                 // Case-insensitive substring match on artist or title. Both must be non-null,
                 // because ToLower is called on them.
-                var s = from PlaylistTrack u in tracks
+                var s = from u in this._playlist.Tracks
                         where (u.Artist.ToLower().Contains(this.searchText.Text.ToLower())
                               || u.Title.ToLower().Contains(this.searchText.Text.ToLower()))
                         group u by u.Album into p
@@ -748,7 +746,7 @@ namespace WPPlayer
             }
             else
             {
-                var s = from PlaylistTrack u in this._playlist.Tracks
+                var s = from u in this._playlist.Tracks
                         group u by u.Album into p
                         select new PublicGrouping<string, PlaylistTrack>(p);
 
